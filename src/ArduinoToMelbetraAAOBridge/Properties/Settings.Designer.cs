@@ -16,14 +16,28 @@ namespace ArduinoToMelbetraAAOBridge.Properties {
             }
         }
 
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
         public double MainWindowLocationLeft {
-            get;
-            internal set;
+            get {
+                return ((double)(this["MainWindowLocationLeft"]));
+            }
+            set {
+                this["MainWindowLocationLeft"] = value;
+            }
         }
 
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
         public double MainWindowLocationTop {
-            get;
-            internal set;
+            get {
+                return ((double)(this["MainWindowLocationTop"]));
+            }
+            set {
+                this["MainWindowLocationTop"] = value;
+            }
         }
     }
 }
