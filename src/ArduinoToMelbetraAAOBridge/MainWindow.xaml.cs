@@ -644,7 +644,8 @@ namespace ArduinoToMelbetraAAOBridge
                         }
                     }
                 }
-                UpdatePanels();
+                // The device panel belongs to the UI thread, so the outputs are updated there.
+                Dispatcher.BeginInvoke((Action)UpdatePanels);
             }
             catch { }
             readPipe.BeginRead(inBuffer, 0, 65535, OnDataReceived, readPipe);
