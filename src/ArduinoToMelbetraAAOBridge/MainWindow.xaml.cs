@@ -571,12 +571,12 @@ namespace ArduinoToMelbetraAAOBridge
                                 if (outConfig.lastStringValue[0] == null || !outConfig.lastStringValue[0].Equals(strVal))
                                 {
                                     outConfig.lastStringValue[0] = strVal;
-                                    // decCountDef and decCountVal are both counted from the
-                                    // evaluated string, so they are always equal: the number of
-                                    // '.' characters in it. The comparisons with numDigits below
-                                    // use that dot count, not the string length.
+                                    // decCountDef is the number of '.' characters in the
+                                    // evaluated string and decCountVal the number of digits, the
+                                    // string's length less its dots; the comparisons with
+                                    // numDigits below use that digit count.
                                     int decCountDef = strVal.Split('.').Length - 1;
-                                    int decCountVal = strVal.Split('.').Length - 1;
+                                    int decCountVal = strVal.Length - decCountDef;
                                     if (decCountVal > outConfig.numDigits)
                                     {
                                         strVal = strVal.Substring(0, (int)outConfig.numDigits);
@@ -683,9 +683,9 @@ namespace ArduinoToMelbetraAAOBridge
                     int endPos = evalStr.IndexOf("%", evalStrIdx + 1);
                     // The closing '%' is taken only when it is followed by '!' or '{'; otherwise
                     // the scan moves to the next '%', so an expression such as "%a b % c%!3.1f!"
-                    // can hold an inner '%' operator. At the very end of the string, reading past
-                    // the last '%' throws and the whole line becomes "ERR".
-                    if ((evalStr.Length > endPos) && (evalStr[endPos + 1] != '!') && (evalStr[endPos + 1] != '{'))
+                    // can hold an inner '%' operator. A '%' at the very end of the string closes
+                    // the expression.
+                    if ((evalStr.Length > endPos + 1) && (evalStr[endPos + 1] != '!') && (evalStr[endPos + 1] != '{'))
                     {
                         endPos = evalStr.IndexOf("%", endPos + 1);
                     }

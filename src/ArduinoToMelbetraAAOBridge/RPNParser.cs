@@ -340,8 +340,8 @@ namespace ArduinoToMelbetraAAOBridge
         /// </summary>
         private void RangeStack()
         {
-            double b = dblStack.Pop();
             double a = dblStack.Pop();
+            double b = dblStack.Pop();
             double val = dblStack.Pop();
             dblStack.Push(Convert.ToDouble(b < val && val < a));
         }
@@ -352,15 +352,15 @@ namespace ArduinoToMelbetraAAOBridge
         /// </summary>
         private void ShiftRightStack()
         {
-            long a = Convert.ToInt64(dblStack.Pop());
             int b = Convert.ToInt32(dblStack.Pop());
+            long a = Convert.ToInt64(dblStack.Pop());
             dblStack.Push(Convert.ToDouble(a >> b));
         }
 
         private void ShiftLeftStack()
         {
-            long a = Convert.ToInt64(dblStack.Pop());
             int b = Convert.ToInt32(dblStack.Pop());
+            long a = Convert.ToInt64(dblStack.Pop());
             dblStack.Push(Convert.ToDouble(a << b));
         }
 
