@@ -98,8 +98,8 @@ namespace ArduinoToMelbetraAAOBridge
         }
 
         /// <summary>
-        /// The UI thread, the pipe read thread and the read thread of this device all write, so
-        /// each line is written whole under the lock.
+        /// The UI thread writes the outputs and the read thread of this device the set-up after an
+        /// INITIALIZE, so each line is written whole under the lock.
         /// </summary>
         void Send(string line)
         {
