@@ -26,4 +26,15 @@ public class CommObjectTests
 
         Assert.Equal("(L:GEAR, Number)", Assert.Single(comm.getvars).var);
     }
+
+    [Fact]
+    public void GetStringValueOfAnUnknownStringNameRegistersItEmpty()
+    {
+        CommObject comm = new CommObject();
+
+        Assert.Equal("", comm.GetStringValue("(A:ATC ID, String)"));
+        Assert.Equal("", comm.GetStringValue("(A:ATC ID, String)"));
+
+        Assert.Equal("(A:ATC ID, String)".Length + 24, Assert.Single(comm.getstringvars).length());
+    }
 }

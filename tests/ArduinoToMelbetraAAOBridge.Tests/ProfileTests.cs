@@ -82,4 +82,17 @@ public class ProfileTests : IDisposable
             Assert.Contains("<webApiPort>" + (5 - i) + "<", File.ReadAllText(Path.Combine(dir, "MelbetraArduinoBridgeProfile_" + i + ".xml")));
         Assert.False(File.Exists(Path.Combine(dir, "MelbetraArduinoBridgeProfile_4.xml")));
     }
+
+    [Fact]
+    public void AFailedWriteKeepsTheSettingsInMemory()
+    {
+        profile.WebApiPort = 1234;
+        profile.configFile = Path.Combine(dir, "missing", "MelbetraArduinoBridgeProfile.xml");
+
+        profile.WriteXML();
+
+        Assert.False(File.Exists(profile.configFile));
+        Assert.Equal(1234, profile.WebApiPort);
+        Assert.NotNull(profile.WebApiIP);
+    }
 }

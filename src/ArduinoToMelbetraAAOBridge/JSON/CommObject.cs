@@ -70,8 +70,8 @@ namespace ArduinoToMelbetraAAOBridge.JSON {
         }
         
         /// <summary>
-        /// A name that is not found returns "", and ", String" names are appended. An entry added
-        /// here has a null value, unlike AddVar, which sets "".
+        /// A name that is not found returns "", and ", String" names are appended with the value "",
+        /// as AddVar sets it.
         /// </summary>
         public string GetStringValue(string varName) {
             if (getstringvars == null) {
@@ -85,6 +85,7 @@ namespace ArduinoToMelbetraAAOBridge.JSON {
             if (varName.Contains(", String")) {
                 var sv = new SimStringVar();
                 sv.var = varName;
+                sv.value = "";
                 getstringvars.Add(sv);
             }
             return "";

@@ -221,7 +221,6 @@ namespace ArduinoToMelbetraAAOBridge.Settings {
             catch (Exception e) {
                 // Log to file
                 logIt("Error writing config file: " + e.Message);
-                parameters = null;
             }        
         }
         
