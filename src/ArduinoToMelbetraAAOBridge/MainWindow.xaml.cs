@@ -432,10 +432,10 @@ namespace ArduinoToMelbetraAAOBridge
                     HttpWebResponse response = null;
                     try
                     {
-                        // In web mode the request is sent as a GET with the JSON in the query
-                        // string. The one-shot lists are cleared before sending, so a failed
-                        // request drops those inputs instead of retrying them.
-                        HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://" + profile.WebApiIP + ":" + profile.WebApiPort.ToString() + "/webapi?json=" + JsonConvert.SerializeObject(apiComm));
+                        // In web mode the request is sent as a GET with the JSON, URL-encoded, in
+                        // the query string. The one-shot lists are cleared before sending, so a
+                        // failed request drops those inputs instead of retrying them.
+                        HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://" + profile.WebApiIP + ":" + profile.WebApiPort.ToString() + "/webapi?json=" + Uri.EscapeDataString(JsonConvert.SerializeObject(apiComm)));
                         request.Method = "GET";
                         request.ContentLength = 0;
                         apiComm.buttons.Clear();
@@ -598,9 +598,9 @@ namespace ArduinoToMelbetraAAOBridge
                             if (value != outConfig.lastDblValue)
                             {
                                 outConfig.lastDblValue = value;
-                                // Convert.ToByte rounds, and it throws for values outside 0 to
-                                // 255; that exception is not caught here.
-                                devControl.myDevice.DoOutputAction(new ArduinoAnalogOutAction(outConfig.pin, Convert.ToByte(value)));
+                                // Convert.ToByte rounds; values outside 0 to 255 are held at the
+                                // nearer end first, as it throws for them.
+                                devControl.myDevice.DoOutputAction(new ArduinoAnalogOutAction(outConfig.pin, Convert.ToByte(Math.Clamp(value, 0, 255))));
                             }
                         }
                     }
@@ -611,11 +611,20 @@ namespace ArduinoToMelbetraAAOBridge
         /// <summary>
         /// Runs on a pool thread, not the UI thread. Each read is parsed as one complete JSON
         /// message, so a message that is split or merged across reads fails to parse and is
-        /// dropped. The next read is always posted, even after a bad message.
+        /// dropped. The next read is posted even after a bad message, but not once the pipe is
+        /// closed: by the add-on, when a read gives zero bytes, or by the window, when EndRead
+        /// throws.
         /// </summary>
         void OnDataReceived(IAsyncResult ar)
         {
-            int actuallyRead = readPipe.EndRead(ar);
+            int actuallyRead = 0;
+            try
+            {
+                actuallyRead = readPipe.EndRead(ar);
+            }
+            catch { }
+            if (actuallyRead == 0)
+                return;
             string data = Encoding.UTF8.GetString(inBuffer, 0, actuallyRead);
             try
             {
