@@ -48,7 +48,7 @@ namespace ArduinoToMelbetraAAOBridge.Helpers {
                 v++;
             }
 
-            else if (v > 1) {
+            else if (e.Delta < 0 && v > 1) {
                 v--;
             }
 

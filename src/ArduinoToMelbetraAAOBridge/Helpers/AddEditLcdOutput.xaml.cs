@@ -53,7 +53,7 @@ namespace ArduinoToMelbetraAAOBridge.Helpers
             }
             else
             {
-                if (_intVal > 1)
+                if (e.Delta < 0 && _intVal > 1)
                     _intVal--;
             }
 
