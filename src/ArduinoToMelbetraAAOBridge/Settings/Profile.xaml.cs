@@ -30,12 +30,15 @@ namespace ArduinoToMelbetraAAOBridge.Settings {
         }
         
         private void bSave_Click(object sender, RoutedEventArgs e) {
-            // Both boxes must hold Int32 text here, because int.Parse throws on empty or
-            // out-of-range input.
-            Definitions.Instance.WebApiID = int.Parse(tbDevId.Text);
+            // Both boxes must hold Int32 text; an empty or out-of-range one saves nothing and keeps
+            // the dialog open.
+            if (!int.TryParse(tbDevId.Text, out int devId) || !int.TryParse(tbWebPort.Text, out int webPort)) {
+                return;
+            }
+            Definitions.Instance.WebApiID = devId;
             Definitions.Instance.WebApiIP = tbWebAddress.Text;
             // Only the in-memory settings change here. Nothing here writes the profile.
-            Definitions.Instance.WebApiPort = int.Parse(tbWebPort.Text);
+            Definitions.Instance.WebApiPort = webPort;
             this.Close();
         }
         
