@@ -46,7 +46,7 @@ namespace ArduinoToMelbetraAAOBridge
         /// </summary>
         public double Parse(string rpnString)
         {
-            double RET = 0;
+            double result = 0;
             string exprs = rpnString ?? "";
 
             try
@@ -62,13 +62,13 @@ namespace ArduinoToMelbetraAAOBridge
                 dblStack = new Stack<double>();
                 assiList = new List<RPNAssignment>();
                 evalrpn(tks);
-                RET = dblStack.Pop();
+                result = dblStack.Pop();
             }
             catch (Exception)
             {
                 if(!errStrs.Contains(rpnString)) errStrs.Add(rpnString);
             }
-            return RET;
+            return result;
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace ArduinoToMelbetraAAOBridge
             else if (op == "flr") FloorStack();
             else if (op == "rng") RangeStack();
             else if (op == "cos") CosStack();
-            else if (op == "lg") LnStack();
+            else if (op == "lg") Log10Stack();
             else if (op == "sin") SinStack();
             else if (op == "acos") AcosStack();
             else if (op == "ctg") CotanStack();
@@ -150,19 +150,19 @@ namespace ArduinoToMelbetraAAOBridge
                 double condVal = dblStack.Pop();
                 if (condVal == 0)
                 {
-                    string wing = tks.Pop();
-                    while (wing != "}")
+                    string token = tks.Pop();
+                    while (token != "}")
                     {
-                        wing = tks.Pop();
+                        token = tks.Pop();
                     }
 
                     // When the false branch ends the expression, a 0 is pushed so Parse still has
                     // a value to pop.
                     if (tks.Count > 0)
                     {
-                        wing = tks.Pop();
-                        if (wing.Equals("els{")) evalrpn(tks);
-                        else tks.Push(wing);
+                        token = tks.Pop();
+                        if (token.Equals("els{")) evalrpn(tks);
+                        else tks.Push(token);
                     }
                     else tks.Push("0");
                 }
@@ -171,10 +171,10 @@ namespace ArduinoToMelbetraAAOBridge
             else if (op == "els{")
             {
                 // Reached after a true branch has run, so the else branch is skipped.
-                string wing = tks.Pop();
-                while (wing != "}")
+                string token = tks.Pop();
+                while (token != "}")
                 {
-                    wing = tks.Pop();
+                    token = tks.Pop();
                 }
             }
             else if (!errorOps.Contains(op))
@@ -327,7 +327,7 @@ namespace ArduinoToMelbetraAAOBridge
         /// <summary>
         /// Operator "lg" is base 10 and "ln" is natural.
         /// </summary>
-        private void LnStack()
+        private void Log10Stack()
         {
             //logarithm base 10
             double val = dblStack.Pop();
