@@ -179,9 +179,9 @@ namespace ArduinoToMelbetraAAOBridge
                     if (PipesOn)
                         aDev.ForceConnect = true;
                     aDev.myControl = new ArduinoDeviceControl(aDev);
-                    aDev.myControl.OnSelect += ButtonControl_OnSelect;
-                    aDev.myControl.OnDeSelect += ButtonControl_OnDeSelect;
-                    aDev.myControl.MouseDoubleClick += ButtonControl_MouseDoubleClick;
+                    aDev.myControl.OnSelect += DeviceControl_OnSelect;
+                    aDev.myControl.OnDeSelect += DeviceControl_OnDeSelect;
+                    aDev.myControl.MouseDoubleClick += DeviceControl_MouseDoubleClick;
                     devicePanel.Children.Add(aDev.myControl);
                     profile.logIt("Device " + aDev.DeviceName + " added");
                 }
@@ -192,7 +192,7 @@ namespace ArduinoToMelbetraAAOBridge
                     updateTimer.Start();
                     // The first read is posted only after the devices are added, so the first
                     // reply can already update panels.
-                    readPipe.BeginRead(inBuffer, 0, 65535, OnDataReceived, readPipe);
+                    readPipe.BeginRead(inBuffer, 0, inBuffer.Length, OnDataReceived, readPipe);
                     this.WindowState = WindowState.Minimized;
                 }
                 else
@@ -219,7 +219,7 @@ namespace ArduinoToMelbetraAAOBridge
             }
         }
 
-        private void ButtonControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void DeviceControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // The device is disconnected while its dialog is open; edits are merged into the
             // existing Device so the control keeps its reference.
@@ -244,12 +244,12 @@ namespace ArduinoToMelbetraAAOBridge
             changingDevice.Merge(_args);
         }
 
-        private void ButtonControl_OnDeSelect(Device _args)
+        private void DeviceControl_OnDeSelect(Device _args)
         {
             selectedDevices.Remove(_args);
         }
 
-        private void ButtonControl_OnSelect(Device _args)
+        private void DeviceControl_OnSelect(Device _args)
         {
             selectedDevices.Add(_args);
         }
@@ -261,9 +261,9 @@ namespace ArduinoToMelbetraAAOBridge
             foreach (Device aDev in selectedDevices)
             {
                 aDev.myControl.Close();
-                aDev.myControl.OnSelect -= ButtonControl_OnSelect;
-                aDev.myControl.OnDeSelect -= ButtonControl_OnDeSelect;
-                aDev.myControl.MouseDoubleClick -= ButtonControl_MouseDoubleClick;
+                aDev.myControl.OnSelect -= DeviceControl_OnSelect;
+                aDev.myControl.OnDeSelect -= DeviceControl_OnDeSelect;
+                aDev.myControl.MouseDoubleClick -= DeviceControl_MouseDoubleClick;
                 devicePanel.Children.Remove(aDev.myControl);
                 profile.ArduinoDevices.Remove(aDev);
             }
@@ -288,9 +288,9 @@ namespace ArduinoToMelbetraAAOBridge
         {
             profile.ArduinoDevices.Add(dev);
             dev.myControl = new ArduinoDeviceControl(dev);
-            dev.myControl.OnSelect += ButtonControl_OnSelect;
-            dev.myControl.OnDeSelect += ButtonControl_OnDeSelect;
-            dev.myControl.MouseDoubleClick += ButtonControl_MouseDoubleClick;
+            dev.myControl.OnSelect += DeviceControl_OnSelect;
+            dev.myControl.OnDeSelect += DeviceControl_OnDeSelect;
+            dev.myControl.MouseDoubleClick += DeviceControl_MouseDoubleClick;
             devicePanel.Children.Add(dev.myControl);
             profile.WriteXML();
         }
@@ -377,12 +377,12 @@ namespace ArduinoToMelbetraAAOBridge
         private void bConfig_Click(object sender, RoutedEventArgs e)
         {
             Profile prof = new Profile(PipesOn);
-            prof.Closing += DelDlg_Closing;
+            prof.Closing += ProfileDlg_Closing;
             prof.Owner = this;
             prof.ShowDialog();
         }
 
-        private void DelDlg_Closing(object sender, CancelEventArgs e)
+        private void ProfileDlg_Closing(object sender, CancelEventArgs e)
         {
             profile.WriteXML();
         }
@@ -579,7 +579,7 @@ namespace ArduinoToMelbetraAAOBridge
                                     int decCountVal = strVal.Length - decCountDef;
                                     if (decCountVal > outConfig.numDigits)
                                     {
-                                        strVal = strVal.Substring(0, (int)outConfig.numDigits);
+                                        strVal = strVal.Substring(0, outConfig.numDigits);
                                     }
                                     if (decCountVal < outConfig.numDigits)
                                     {
@@ -657,7 +657,7 @@ namespace ArduinoToMelbetraAAOBridge
                 Dispatcher.BeginInvoke((Action)UpdatePanels);
             }
             catch { }
-            readPipe.BeginRead(inBuffer, 0, 65535, OnDataReceived, readPipe);
+            readPipe.BeginRead(inBuffer, 0, inBuffer.Length, OnDataReceived, readPipe);
         }
 
         string EvalDisplayString(string dispStr)
@@ -916,7 +916,7 @@ namespace ArduinoToMelbetraAAOBridge
         private ParsedIf ParseCase(string ifstr, int index)
         {
             ParsedIf pIf = new ParsedIf();
-            string caseStr = index.ToString() + "";
+            string caseStr = index.ToString();
             int strLength = ifstr.Length;
             for (int i = 0; i < strLength; i++)
             {
