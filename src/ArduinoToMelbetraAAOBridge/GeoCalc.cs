@@ -361,8 +361,7 @@ namespace ArduinoToMelbetraAAOBridge
 		public static double ToBearing (double radians)
 		{
             // convert radians to degrees (as bearing: 0...360)
-            double x = (RadiansToDegrees(radians) + 360.0) % 360.0;
-            return x;
+            return (RadiansToDegrees(radians) + 360.0) % 360.0;
         }
 
 		/// <summary>

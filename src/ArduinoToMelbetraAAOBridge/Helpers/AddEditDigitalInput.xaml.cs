@@ -77,7 +77,7 @@ namespace ArduinoToMelbetraAAOBridge.Helpers
             cfg.pin = byte.Parse(tbPin.Text);
             // The match is on the item's Content text. Only the exact string "Input" maps to
             // Input; any other item maps to Output.
-            cfg.PinMode = ((System.Windows.Controls.ComboBoxItem)(cbPinMode.SelectedItem)).Content.Equals("Input") ? PinMode.Input : PinMode.Output;
+            cfg.PinMode = ((ComboBoxItem)cbPinMode.SelectedItem).Content.Equals("Input") ? PinMode.Input : PinMode.Output;
 
             // Only one action is kept. Button mode nulls the script, and script mode zeroes the
             // button id.

@@ -232,7 +232,7 @@ namespace ArduinoToMelbetraAAOBridge.Settings {
         public static String make2Digits(int val) {
             // Values below 10 get a leading zero and values of 100 or more keep their last three
             // characters. Examples: 7 gives "07", 42 gives "42", 1234 gives "234".
-            String result = val.ToString() ?? "";
+            String result = val.ToString();
             if ((val < 10)) {
                 result = ("0" + result);
             }

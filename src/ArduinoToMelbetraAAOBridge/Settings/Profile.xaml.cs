@@ -16,9 +16,9 @@ namespace ArduinoToMelbetraAAOBridge.Settings {
         public Profile(bool pipesOn) {
             this.InitializeComponent();
             // Display existing config
-            tbDevId.Text = Definitions.Instance.WebApiID.ToString() ?? "";
+            tbDevId.Text = Definitions.Instance.WebApiID.ToString();
             tbWebAddress.Text = Definitions.Instance.WebApiIP;
-            tbWebPort.Text = Definitions.Instance.WebApiPort.ToString() ?? "";
+            tbWebPort.Text = Definitions.Instance.WebApiPort.ToString();
             if (pipesOn) {
                 tbWebAddress.IsEnabled = false;
                 tbWebPort.IsEnabled = false;
@@ -48,7 +48,7 @@ namespace ArduinoToMelbetraAAOBridge.Settings {
         /// </summary>
         private void tbDevId_TextChanged(object sender, TextCompositionEventArgs e) {
             try {
-                int _test = Int32.Parse(e.Text);
+                Int32.Parse(e.Text);
             }
             catch {
                 e.Handled = true;
@@ -57,7 +57,7 @@ namespace ArduinoToMelbetraAAOBridge.Settings {
         
         private void tbWebPort_TextChanged(object sender, TextCompositionEventArgs e) {
             try {
-                int _test = Int32.Parse(e.Text);
+                Int32.Parse(e.Text);
             }
             catch {
                 e.Handled = true;
