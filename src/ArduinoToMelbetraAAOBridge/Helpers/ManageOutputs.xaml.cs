@@ -11,8 +11,8 @@ namespace ArduinoToMelbetraAAOBridge.Helpers
     public partial class ManageOutputs : Window
     {
         /// <summary>
-        /// The window edits this Device's input and output lists in place, so every add, edit and
-        /// delete lands on the caller's object at once.
+        /// The window edits this Device's output list in place, so every add, edit and delete
+        /// lands on the caller's object at once.
         /// </summary>
         private Device myDevice;
         public ManageOutputs(Device myDevice)
