@@ -410,14 +410,14 @@ namespace ArduinoToMelbetraAAOBridge
 		/// </summary>
 		public static double GetAngleBetweenRadians (double angleA, double angleB)
 		{
-			double aanum = angleB - angleA;
-			double abval = Math.Abs (aanum);
+			double num = angleB - angleA;
+			double abval = Math.Abs (num);
 			
 			if (abval <= Math.PI) {
 				if (abval == Math.PI)
 					return abval;
 				else
-					return aanum; // return a -+ num 
+					return num; // return a -+ num 
 			} else if (angleB > angleA) {
 				return abval - (2 * Math.PI);
 			} else {
